@@ -1,0 +1,12 @@
+namespace TalroDor
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+        public App()
+        {
+        }
+    }
+}
