@@ -96,8 +96,9 @@ namespace TalroDor
                 onDisconnected?.Invoke();
             }));
             m_stop = true;
-            m_client.GetStream().Close();
-            m_client.Close();
+            if (m_client != null && m_client.Connected)
+                m_client.GetStream().Close();
+            m_client?.Close();
             m_client = null;
         }
 
@@ -146,6 +147,8 @@ namespace TalroDor
             catch(Exception e)
             {
                 Console.WriteLine(e.ToString());
+                if (!m_stop)
+                    Disconnect();
                 StopImageReceive();
                 return 0;
             }
@@ -197,6 +200,8 @@ namespace TalroDor
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                if (!m_stop)
+                    Disconnect();
                 StopImageReceive();
             }
         }
