@@ -31,7 +31,7 @@ namespace TalroDor
             };
         }
 
-        private void DataWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void StreamingWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (m_caster != null)
             {

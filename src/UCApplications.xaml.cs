@@ -32,7 +32,7 @@ namespace TalroDor
         /// <summary>
         ///     Button click event to refresh the list of applications
         /// </summary>
-        private void btnRefesh_Click(object sender, RoutedEventArgs e)
+        private void btnRefresh_Click(object sender, RoutedEventArgs e)
         {
             if(!lynx.TalroDor.ADBManager.RefreshLynxApps())
             {
@@ -46,12 +46,12 @@ namespace TalroDor
         /// </summary>
         private void tbFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string tmp = tbFilter.Text;
+            string filter = tbFilter.Text;
 
-            if(tmp.Length < 4)
+            if(filter.Length < 4)
                 return;
 
-            lynx.TalroDor.ADBManager.UpdateFilter(tmp);
+            lynx.TalroDor.ADBManager.UpdateFilter(filter);
         }
 
         /// <summary>
