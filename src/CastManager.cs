@@ -69,19 +69,19 @@ namespace TalroDor
                 {
                     m_client.Connect(m_ip, m_port);
                     Console.WriteLine("Connected!");
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         onConnected?.Invoke();
-                    }));
+                    });
                     m_stop = false;
                     imageReceiver();
                 }
                 catch(Exception)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         onDisconnected?.Invoke();
-                    }));
+                    });
                 }                
             });
 
@@ -91,10 +91,10 @@ namespace TalroDor
         public void Disconnect()
         {
             Console.WriteLine("OnDisconnect!");
-            System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 onDisconnected?.Invoke();
-            }));
+            });
             m_stop = true;
             if (m_client != null && m_client.Connected)
                 m_client.GetStream().Close();
@@ -186,11 +186,11 @@ namespace TalroDor
                 //Send message to main thread to notify that the buffer has been received
                 //and that a new package can be received
                 if (!error)
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         onImageUpdate?.Invoke(imageBytes);
                         readyToReadAgain = true;
-                    }));
+                    });
 
                 while (!error && !readyToReadAgain)
                 {

@@ -21,8 +21,7 @@ namespace TalroDor
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 image.CacheOption = BitmapCacheOption.OnLoad;
-                System.IO.MemoryStream stream = new System.IO.MemoryStream(data);
-                image.StreamSource = stream;
+                image.StreamSource = new System.IO.MemoryStream(data);
                 image.DecodePixelWidth = 1600;
                 image.EndInit();
 
